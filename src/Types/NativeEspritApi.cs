@@ -1,0 +1,55 @@
+using System;
+using System.Drawing;
+using System.Runtime.InteropServices;
+
+namespace BrukerService.Interface.Types
+{
+    /// <summary>
+    /// Native layouts with Pack = 1, so field order and sizes must match the native side byte for
+    /// byte.
+    /// </summary>
+    public class NativeEspritApi
+    {
+
+        /// <summary>
+        /// Unlike the service XRayCoordinate, this one describes a row: Y plus a run of XCount
+        /// pixels from XStart.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        public struct XRayCoordinate
+        {
+            public Int32 Y;
+            public Int32 XStart;
+            public Int32 XCount;
+        }
+
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        public struct XRaySpectrum
+        {
+            public Byte stringLength;   // Length of IDString in Bytes
+            /// <summary>
+            /// Fixed 25-character field inline in the struct; longer text is truncated when
+            /// marshaled.
+            /// </summary>
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 25)]
+            public String IDString;  // String which identifies spectrum
+            public Int32 Version;       // Version of this structure
+            public Int32 Size;          // Sizeof(This)(If version = 1)
+            public Double DateTime;     // Date/Time in Delphi format represente
+            public Int32 ChannelCount;  // Valid data points in ChannelBuffer
+            public Int32 ChannelOffset; // Lowest Channel in Spectrum
+            public Double CalibrationAbs;// Abs. Calibration
+            public Double CalibrationLin;// Lin. Calibration
+            public Double SigmaAbs;      // Abs. Sigma calibration
+            public Double SigmaLin;      // Lin. Sigma calibration
+            public Int32 RealTime;      // Realtime in msec
+            public Int32 LifeTime;      // Alivetime In msec
+            /// <summary>
+            /// Always 4096 elements when marshaled; only ChannelCount of them hold valid data.
+            /// </summary>
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4096)]
+            public Int32[] buffer;     // Sum Data
+        }
+
+    }
+}
