@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace BrukerService.Interface.Types
 {
@@ -50,6 +51,15 @@ namespace BrukerService.Interface.Types
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4096)]
             public Int32[] buffer;     // Sum Data
         }
+
+        // The native API: each function returns a ReturnCodes value, 0 for success.
+        const string Library = "spectrometer";
+
+        [DllImport(Library)] public static extern int QueryServers(StringBuilder servers, int size);
+        [DllImport(Library)] public static extern int OpenClient(string server, string username, string password, bool startNew, bool showGui, out int clientId);
+        [DllImport(Library)] public static extern int CloseClient(int clientId);
+        [DllImport(Library)] public static extern int TestConnection(int clientId);
+        [DllImport(Library)] public static extern int GetDetectorType(int clientId, StringBuilder detectorType, int size);
 
     }
 }
