@@ -1,8 +1,6 @@
 using System;
-using System.Collections.ObjectModel;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using System.Xml;
 using BrukerService.Interface;
@@ -12,10 +10,7 @@ namespace BrukerService
 {
     public static class Program
     {
-        /// <summary>
-        /// Text over TCP on both sides: the binary encoding of NetTcpBinding does not carry this
-        /// contract's faults under Mono.
-        /// </summary>
+        // Text over TCP: NetTcpBinding's binary encoding does not carry this contract's faults under Mono.
         public static Binding Binding() => new CustomBinding(
             new TextMessageEncodingBindingElement { ReaderQuotas = XmlDictionaryReaderQuotas.Max },
             new TcpTransportBindingElement { MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue });
@@ -24,8 +19,9 @@ namespace BrukerService
         {
             var host = new ServiceHost(typeof(SpectrometerService));
             host.AddServiceEndpoint(typeof(IBrukerService), Binding(), address);
-            host.Description.Behaviors.Add(new FaultReply());
             host.Open();
+            foreach (ChannelDispatcher dispatcher in host.ChannelDispatchers)
+                dispatcher.ErrorHandlers.Add(new FaultReply());
             return host;
         }
 
@@ -39,23 +35,9 @@ namespace BrukerService
         }
     }
 
-    /// <summary>
-    /// Sends a FaultException&lt;ReturnCodes&gt; as the reply of the call that failed, so that a
-    /// duplex client under Mono matches it to that call.
-    /// </summary>
-    public class FaultReply : IServiceBehavior, IErrorHandler
+    // Sends a FaultException<ReturnCodes> as the reply of the failed call, which a duplex client under Mono matches to it.
+    public class FaultReply : IErrorHandler
     {
-        public void ApplyDispatchBehavior(ServiceDescription description, ServiceHostBase host)
-        {
-            foreach (ChannelDispatcher dispatcher in host.ChannelDispatchers)
-                dispatcher.ErrorHandlers.Add(this);
-        }
-
-        public void AddBindingParameters(ServiceDescription description, ServiceHostBase host,
-            Collection<ServiceEndpoint> endpoints, BindingParameterCollection parameters) { }
-
-        public void Validate(ServiceDescription description, ServiceHostBase host) { }
-
         public bool HandleError(Exception error) => false;
 
         public void ProvideFault(Exception error, MessageVersion version, ref Message fault)

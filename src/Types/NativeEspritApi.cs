@@ -60,6 +60,21 @@ namespace BrukerService.Interface.Types
         [DllImport(Library)] public static extern int CloseClient(int clientId);
         [DllImport(Library)] public static extern int TestConnection(int clientId);
         [DllImport(Library)] public static extern int GetDetectorType(int clientId, StringBuilder detectorType, int size);
+        [DllImport(Library)] public static extern int ImageGetConfiguration(int clientId, out int width, out int height, out int dwellTime, out bool channel1, out bool channel2);
+        [DllImport(Library)] public static extern int ImageSetConfiguration(int clientId, int width, int height, int dwellTime, bool channel1, bool channel2);
+        [DllImport(Library)] public static extern int ImageAcquireImage(int clientId, int channel, bool showProgress, byte[] buffer, ref int length, out ImageInfo info);
+        [DllImport(Library)] public static extern int ImageSetPoint(int clientId, int x, int y);
+        [DllImport(Library)] public static extern int HyMapStart(int clientId, int spu, int pixelTime, int realTime);
+        [DllImport(Library)] public static extern int HyMapStop(int clientId, bool waitForFrameEnd);
+        [DllImport(Library)] public static extern int HyMapSaveToFile(int clientId, string fileName);
+        [DllImport(Library)] public static extern int StartSpectrumMeasurement(int clientId, int spu, int realTime);
+        [DllImport(Library)] public static extern int StartSpectrumLifeTimeMeasurement(int clientId, int spu, int liveTime);
+        [DllImport(Library)] public static extern int GetSpectrumMeasureState(int clientId, int spu, out bool running, out double state, out double pulseRate);
+        [DllImport(Library)] public static extern int StopSpectrumMeasurement(int clientId, int spu);
+        [DllImport(Library)] public static extern int ReadSpectrum(int clientId, int spu);
+        [DllImport(Library)] public static extern int GetSpectrum(int clientId, int index, out XRaySpectrum spectrum);
+        [DllImport(Library)] public static extern int StartPointListMeasurement(int clientId, int spu, int segmentCount, XRayCoordinate[] rows, int rowCount, int collectionTime);
+        [DllImport(Library)] public static extern int GetPointListSpectrum(int clientId, int index, out XRaySpectrum spectrum);
 
     }
 }
