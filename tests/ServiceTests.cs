@@ -26,9 +26,9 @@ namespace BrukerService
             Open();
         }
 
-        public void OnInfo(string message, string originator) { lock (log) log.Add(message); }
-        public void OnWarn(string message, Exception exception, string originator) => OnInfo(exception.Message, originator);
-        public void OnError(string message, Exception exception, string originator) => OnInfo(exception.Message, originator);
+        void ILogCallback.OnInfo(string message, string originator) { lock (log) log.Add(message); }
+        void ILogCallback.OnWarn(string message, Exception exception, string originator) { lock (log) log.Add(exception.Message); }
+        void ILogCallback.OnError(string message, Exception exception, string originator) { lock (log) log.Add(exception.Message); }
 
         void Logged(string message) => Assert.True(SpinWait.SpinUntil(() => { lock (log) return log.Contains(message); }, 5000), message);
 
