@@ -45,7 +45,7 @@ namespace BrukerService
             {
                 CalibrationAbs = native.CalibrationAbs, CalibrationLin = native.CalibrationLin, SigmaAbs = native.SigmaAbs,
                 SigmaLin = native.SigmaLin, RealTime = native.RealTime, LifeTime = native.LifeTime,
-                ChannelOffset = native.ChannelOffset, ChannelData = native.buffer.Take(native.ChannelCount).ToArray()
+                ChannelOffset = native.ChannelOffset, ChannelData = native.ChannelBuffer.Take(native.ChannelCount).ToArray()
             };
         }
 

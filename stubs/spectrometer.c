@@ -16,7 +16,7 @@ enum { SUCCESS = 0, IN_EXECUTION = -1, WRONG_PARAMETER = -2, BUFFER_EMPTY = -3, 
 typedef struct { int y, x_start, x_count; } Row;
 typedef struct {
     unsigned char id_length; char id[25]; int version, size; double date_time; int channel_count, channel_offset;
-    double calibration_abs, calibration_lin, sigma_abs, sigma_lin; int real_time, life_time, buffer[4096];
+    double calibration_abs, calibration_lin, sigma_abs, sigma_lin; int real_time, life_time, channel_buffer[4096];
 } Spectrum;
 #pragma pack(pop)
 typedef struct { int magnification; double pixel_size_x, pixel_size_y, high_voltage, working_distance; } ImageInfo;
@@ -125,8 +125,8 @@ static void measure(Spectrum *spectrum, double real_time, double pixels)
         double energy = values[CALIBRATION_ABS] + values[CALIBRATION_LIN] * i - 5.898;
         sum += shape[i] = 0.002 + exp(-energy * energy / (2 * variance));
     }
-    for (int i = 0, given = 0; i < spectrum->channel_count; given += spectrum->buffer[i++])
-        spectrum->buffer[i] = lround(values[PULSE_RATE] * live_time / 1000 * pixels * (total += shape[i] / sum)) - given;
+    for (int i = 0, given = 0; i < spectrum->channel_count; given += spectrum->channel_buffer[i++])
+        spectrum->channel_buffer[i] = lround(values[PULSE_RATE] * live_time / 1000 * pixels * (total += shape[i] / sum)) - given;
 }
 
 static double now(void) { struct timespec t; clock_gettime(CLOCK_MONOTONIC, &t); return t.tv_sec * 1e3 + t.tv_nsec / 1e6; }
