@@ -49,7 +49,7 @@ namespace BrukerService.Interface.Types
             /// Always 4096 elements when marshaled; only ChannelCount of them hold valid data.
             /// </summary>
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4096)]
-            public Int32[] ChannelBuffer;// Sum Data
+            public Int32[] ChannelBuffer; // Sum Data
         }
 
         // The native API: each function returns a ReturnCodes value, 0 for success.
